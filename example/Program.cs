@@ -7,6 +7,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using crm;
+using popupmanager;
 using gs;
 using gs.data;
 using stubs;
@@ -22,6 +23,7 @@ namespace example {
             _service = new PromoService(JSON.Parse<object>(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "campaigns.json"))), AppContext.BaseDirectory);
             useProxy(_service.Port);
             crmJobs();
+            popupJobs();
         }
 
         // the scripts' fixed hosts reach the promo service stand-in on this machine through the proxy
@@ -78,6 +80,64 @@ namespace example {
             crm.init("game1", "player1", "ios", "1.0");
             Console.WriteLine(state);
             useProxy(_service.Port);
+        }
+
+        private static void popupJobs() {
+            IDictionary<string, object> layouts = JSON.Parse<IDictionary<string, object>>(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "popups.json")));
+            Popup popup = null;
+            bool timerComplete = false;
+            bool failed = false;
+            Console.WriteLine("== P1 render(offer), 1600x900, on a 1024x768 screen");
+            PopupManager.render(Data.Get<IDictionary<string, object>>(layouts, "offer"), delegate(Popup p) {
+                popup = p;
+                p.OnButtonClick += delegate(object sender, EventArgs args) { Console.WriteLine("OnButtonClick: ButtonId " + ((ButtonClickArgs)args).ButtonId); };
+                p.OnTimerComplete += delegate { timerComplete = true; };
+            }, delegate { failed = true; });
+            Engine.Frames(() => popup != null, 5);
+            printFrame(popup);
+
+            Console.WriteLine("== P2 a click on the button");
+            GUI.Draw button = GUI.draws.Find(d => d.what == "button");
+            GUI.click = (button.rect.x + 10, button.rect.y + 10);
+            Engine.Frame();
+
+            Console.WriteLine("== P3 the timer counts down");
+            DateTime start = DateTime.UtcNow;
+            string label = null;
+            Engine.Frames(delegate {
+                if (GUI.draws.Count > 0 && GUI.draws.Last().name != label) {
+                    label = GUI.draws.Last().name;
+                    Console.WriteLine((DateTime.UtcNow - start).TotalSeconds.ToString("0.0") + "s " + label);
+                }
+                return timerComplete;
+            }, 6);
+            Console.WriteLine((DateTime.UtcNow - start).TotalSeconds.ToString("0.0") + "s OnTimerComplete");
+
+            Console.WriteLine("== P5 X = 0, Y = 0");
+            popup.X = 0;
+            popup.Y = 0;
+            printFrame(popup);
+            Console.WriteLine("== P5 scaleToScreen(0.5)");
+            popup.scaleToScreen(0.5F);
+            printFrame(popup);
+            popup.Hide();
+            Engine.Frame();
+            Console.WriteLine("Hide(): " + GUI.draws.Count + " draws");
+            popup.Show();
+            Engine.Frame();
+            Console.WriteLine("Show(): " + GUI.draws.Count + " draws");
+            popup.destroy();
+
+            Console.WriteLine("== P4 render(broken), whose image is missing");
+            PopupManager.render(Data.Get<IDictionary<string, object>>(layouts, "broken"), delegate { Console.WriteLine("callback"); }, delegate { failed = true; });
+            Engine.Frames(() => failed, 5);
+            Console.WriteLine("failCallback: " + failed + "; popupGameObject " + (GameObject.Find("popupGameObject") == null ? "gone" : "still there"));
+        }
+
+        private static void printFrame(Popup popup) {
+            Console.WriteLine("X " + popup.X + ", Y " + popup.Y + ", Width " + popup.Width + ", Height " + popup.Height + ", Scale " + popup.Scale);
+            Engine.Frame();
+            GUI.draws.ForEach(Console.WriteLine);
         }
 
         private static string id(IDictionary<string, object> e) {
