@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net.Sockets;
 using gs;
@@ -41,13 +42,14 @@ namespace tests {
         public void P1_text_drawsItsFormatShadowAndOutline() {
             render("{'width': 400, 'height': 300, 'assets': ["
                 + "{'type': 'text', 'text': 'Hi', 'x': 10, 'y': 20, 'width': 100, 'height': 30, 'format': {'color': 16711680, 'align': 'right', 'size': '24', 'bold': true}, 'shadow': {'distance': 2}},"
-                + "{'type': 'timer', 'time': 5, 'x': 10, 'y': 60, 'width': 100, 'height': 30, 'shared': {'format': {'color': 65280, 'align': 'left'}, 'outline': {'color': 255}}}]}");
+                + "{'type': 'timer', 'time': 5, 'x': 10, 'y': 60, 'width': 100, 'height': 30, 'shared': {'format': {'color': 65280, 'align': 'left'}, 'outline': {'color': 255}}},"
+                + "{'type': 'text', 'text': 'Lo', 'x': 10, 'y': 100, 'width': 100, 'height': 30}]}");
             Engine.Frame();
             Assert.Equal("texture (x:312, y:234, width:400, height:300) ''", GUI.draws[0].ToString());
             Assert.Equal(new[] {
                 "0 0 0 320 252 Hi", "1 0 0 322 254 Hi",
                 "0 0 1 320.5 294 00:00:05", "0 0 1 323.5 294 00:00:05", "0 0 1 322 292.5 00:00:05", "0 0 1 322 295.5 00:00:05",
-                "0 1 0 322 294 00:00:05"
+                "0 1 0 322 294 00:00:05", "0 0 0 322 334 Lo"
             }, GUI.draws.Skip(1).Select(d => string.Join(" ", d.style.normal.textColor.r, d.style.normal.textColor.g, d.style.normal.textColor.b, d.rect.x, d.rect.y, d.name)));
             Assert.Equal((TextAnchor.MiddleRight, 24, FontStyle.Bold), (GUI.draws[2].style.alignment, GUI.draws[2].style.fontSize, GUI.draws[2].style.fontStyle));
             Assert.Equal(TextAnchor.MiddleLeft, GUI.draws[7].style.alignment);
@@ -89,6 +91,20 @@ namespace tests {
             Assert.True(failed);
             Assert.Null(GameObject.Find("popupGameObject"));
             Assert.Null(popup);
+
+            // destroy() while it loads stops the loading
+            TextWriter console = Console.Out;
+            StringWriter log = new StringWriter();
+            Console.SetOut(log);
+            GameObject loading = new GameObject("loading");
+            Popup unloaded = loading.AddComponent("Popup") as Popup;
+            unloaded.OnDestroy += delegate { };
+            unloaded.init(JSON.Parse<IDictionary<string, object>>("{'width': 400, 'height': 300, 'bgImg': 'http://127.0.0.1:" + Host.service.Port + "/images/bg.png'}"), 3F, 0);
+            unloaded.destroy();
+            Engine.Frames(() => false, 0.5F);
+            UnityEngine.Object.Destroy(loading);
+            Console.SetOut(console);
+            Assert.Equal("", log.ToString());
         }
 
         [Fact]

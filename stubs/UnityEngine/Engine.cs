@@ -71,6 +71,7 @@ namespace UnityEngine {
 
         public GameObject gameObject;
         private readonly List<IEnumerator> _coroutines = new List<IEnumerator>();
+        private readonly Dictionary<IEnumerator, string> _startedByName = new Dictionary<IEnumerator, string>();
         private readonly List<Invocation> _invokes = new List<Invocation>();
 
         // runs the coroutine at once up to its first yield, as Unity does
@@ -79,9 +80,17 @@ namespace UnityEngine {
             step(routine);
         }
 
-        // stops the coroutines made by the iterator method of that name
+        // starts the iterator method of that name (with its one argument, if given), so StopCoroutine(methodName) can stop it
+        public void StartCoroutine(string methodName, object value = null) {
+            MethodInfo method = GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+            IEnumerator routine = (IEnumerator)method.Invoke(this, value == null ? null : new[] { value });
+            _startedByName[routine] = methodName;
+            StartCoroutine(routine);
+        }
+
+        // stops the coroutines that StartCoroutine(methodName) started; as in Unity, not those started from an IEnumerator
         public void StopCoroutine(string methodName) {
-            _coroutines.RemoveAll(c => c.GetType().Name.StartsWith("<" + methodName + ">"));
+            _coroutines.RemoveAll(c => _startedByName.GetValueOrDefault(c) == methodName);
         }
 
         public void InvokeRepeating(string methodName, float time, float repeatRate) {
@@ -127,6 +136,7 @@ namespace UnityEngine {
             }
             if (!more) {
                 _coroutines.Remove(routine);
+                _startedByName.Remove(routine);
             }
         }
     }

@@ -58,8 +58,14 @@ namespace UnityEngine {
     }
 
     public class GUISkin {
+        private readonly Dictionary<string, GUIStyle> _styles = new Dictionary<string, GUIStyle>();
+
+        // the skin's own style of that name, one for all that draw with it, as in Unity
         public GUIStyle GetStyle(string styleName) {
-            return new GUIStyle();
+            if (!_styles.ContainsKey(styleName)) {
+                _styles[styleName] = new GUIStyle();
+            }
+            return _styles[styleName];
         }
     }
 
