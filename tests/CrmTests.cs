@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Sockets;
+using System.Text;
 using crm;
 using gs;
 using gs.data;
@@ -91,6 +92,15 @@ namespace tests {
             TcpListener listener = Host.silentListener();
             int port = Host.port(listener);
             Assert.Equal("InitFailure", init("{}", "facebook", port: port));
+            // an answer after the timeout is not taken
+            bool late = false;
+            EventHandler success = delegate { late = true; };
+            crm.InitSuccess += success;
+            using (TcpClient client = listener.AcceptTcpClient()) {
+                client.GetStream().Write(Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 2\r\n\r\n{}"));
+                Assert.False(Engine.Frames(() => late, 1));
+            }
+            crm.InitSuccess -= success;
             listener.Stop();
             Assert.Equal("InitFailure", init("{}", "facebook", port: port));
             Assert.Equal("InitFailure", init("{}", port: port));

@@ -15,7 +15,7 @@ namespace crm {
 
         public void fetch(string url, int timeout) {
             InvokeRepeating("fetchTimeout", timeout, 1F);
-            StartCoroutine(load(url));
+            StartCoroutine("load", url);
         }
 
         public void post(string url, IDictionary<string, string> fields) {
