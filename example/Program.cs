@@ -37,28 +37,28 @@ namespace example {
             crm.InitSuccess += delegate(object sender, EventArgs args) { state = "InitSuccess"; };
             crm.InitFailure += delegate(object sender, EventArgs args) { state = "InitFailure"; };
 
-            Console.WriteLine("== C3 before init");
+            Console.WriteLine("== before init");
             Console.WriteLine("checkForEvent(level_up) -> " + id(crm.checkForEvent("level_up")));
 
-            Console.WriteLine("== C1 init(game1, player1, ios, 1.0)");
+            Console.WriteLine("== init(game1, player1, ios, 1.0)");
             crm.init("game1", "player1", "ios", "1.0");
             Console.WriteLine(state);
             printRequests();
 
-            Console.WriteLine("== C3 checkForEvent(level_up)");
+            Console.WriteLine("== checkForEvent(level_up)");
             IDictionary<string, object> e = crm.checkForEvent("level_up");
             Console.WriteLine("-> " + id(e));
-            Console.WriteLine("== C4 markEventShown(" + id(e) + ")");
+            Console.WriteLine("== markEventShown(" + id(e) + ")");
             crm.markEventShown(e);
             printRequests();
-            Console.WriteLine("== C5 markEventCompletion(" + id(e) + ")");
+            Console.WriteLine("== markEventCompletion(" + id(e) + ")");
             crm.markEventCompletion(e);
             printRequests();
-            Console.WriteLine("== C3 again: checkForEvent(level_up) -> " + id(crm.checkForEvent("level_up")));
+            Console.WriteLine("== checkForEvent(level_up) again -> " + id(crm.checkForEvent("level_up")));
             Console.WriteLine("checkForEvent(store_open) -> " + id(crm.checkForEvent("store_open")));
             Console.WriteLine("checkForEvent(store_open) -> " + id(crm.checkForEvent("store_open")));
 
-            Console.WriteLine("== C2 init(game1, player1, facebook) through CRMEventLoader");
+            Console.WriteLine("== init(game1, player1, facebook) through CRMEventLoader");
             state = "waiting";
             crm.init("game1", "player1", "facebook");
             Engine.Frames(() => state != "waiting", 5);
@@ -71,7 +71,7 @@ namespace example {
             Engine.Frames(() => _service.Requests.Count == _printed + 2, 5);
             printRequests();
 
-            Console.WriteLine("== C1 init against a port where nothing listens");
+            Console.WriteLine("== init against a port where nothing listens");
             TcpListener closed = new TcpListener(IPAddress.Loopback, 0);
             closed.Start();
             useProxy(((IPEndPoint)closed.LocalEndpoint).Port);
@@ -87,7 +87,7 @@ namespace example {
             Popup popup = null;
             bool timerComplete = false;
             bool failed = false;
-            Console.WriteLine("== P1 render(offer), 1600x900, on a 1024x768 screen");
+            Console.WriteLine("== render(offer), 1600x900, on a 1024x768 screen");
             PopupManager.render(Data.Get<IDictionary<string, object>>(layouts, "offer"), delegate(Popup p) {
                 popup = p;
                 p.OnButtonClick += delegate(object sender, EventArgs args) { Console.WriteLine("OnButtonClick: ButtonId " + ((ButtonClickArgs)args).ButtonId); };
@@ -96,12 +96,12 @@ namespace example {
             Engine.Frames(() => popup != null, 5);
             printFrame(popup);
 
-            Console.WriteLine("== P2 a click on the button");
+            Console.WriteLine("== a click on the button");
             GUI.Draw button = GUI.draws.Find(d => d.what == "button");
             GUI.click = (button.rect.x + 10, button.rect.y + 10);
             Engine.Frame();
 
-            Console.WriteLine("== P3 the timer counts down");
+            Console.WriteLine("== the timer counts down");
             DateTime start = DateTime.UtcNow;
             string label = null;
             Engine.Frames(delegate {
@@ -113,11 +113,11 @@ namespace example {
             }, 6);
             Console.WriteLine((DateTime.UtcNow - start).TotalSeconds.ToString("0.0") + "s OnTimerComplete");
 
-            Console.WriteLine("== P5 X = 0, Y = 0");
+            Console.WriteLine("== X = 0, Y = 0");
             popup.X = 0;
             popup.Y = 0;
             printFrame(popup);
-            Console.WriteLine("== P5 scaleToScreen(0.5)");
+            Console.WriteLine("== scaleToScreen(0.5)");
             popup.scaleToScreen(0.5F);
             printFrame(popup);
             popup.Hide();
@@ -128,7 +128,7 @@ namespace example {
             Console.WriteLine("Show(): " + GUI.draws.Count + " draws");
             popup.destroy();
 
-            Console.WriteLine("== P4 render(broken), whose image is missing");
+            Console.WriteLine("== render(broken), whose image is missing");
             PopupManager.render(Data.Get<IDictionary<string, object>>(layouts, "broken"), delegate { Console.WriteLine("callback"); }, delegate { failed = true; });
             Engine.Frames(() => failed, 5);
             Console.WriteLine("failCallback: " + failed + "; popupGameObject " + (GameObject.Find("popupGameObject") == null ? "gone" : "still there"));

@@ -13,14 +13,14 @@ using Xunit.Abstractions;
 using Xunit.Sdk;
 
 namespace tests {
-    // runs C0 first, while SGNCRMManager.instance() is not inited yet
-    public class ByName : ITestCaseOrderer {
+    // runs beforeInit first, while SGNCRMManager.instance() is not inited yet
+    public class BeforeInitFirst : ITestCaseOrderer {
         public IEnumerable<T> OrderTestCases<T>(IEnumerable<T> testCases) where T : ITestCase {
-            return testCases.OrderBy(t => t.TestMethod.Method.Name);
+            return testCases.OrderBy(t => t.TestMethod.Method.Name != nameof(CrmTests.beforeInit_warnsAndDoesNothing)).ThenBy(t => t.TestMethod.Method.Name);
         }
     }
 
-    [TestCaseOrderer("tests.ByName", "Tests")]
+    [TestCaseOrderer("tests.BeforeInitFirst", "Tests")]
     public class CrmTests {
         private readonly SGNCRMManager crm = SGNCRMManager.instance();
 
@@ -61,7 +61,7 @@ namespace tests {
         }
 
         [Fact]
-        public void C0_beforeInit_warnsAndDoesNothing() {
+        public void beforeInit_warnsAndDoesNothing() {
             StringWriter console = new StringWriter();
             TextWriter stdout = Console.Out;
             Console.SetOut(console);
@@ -74,7 +74,7 @@ namespace tests {
         }
 
         [Fact]
-        public void C1_init_loadsTheListForSizePlatformAndStaging() {
+        public void init_loadsTheListForSizePlatformAndStaging() {
             Screen.SetResolution(1280, 720, false);
             Assert.Equal("InitSuccess", init("{'t1': [{'_id': 'a1'}]}"));
             Screen.SetResolution(1024, 768, false);
@@ -88,7 +88,7 @@ namespace tests {
         }
 
         [Fact]
-        public void C1_C2_initFailure_whenUnreachableOrTooSlow() {
+        public void initFailure_whenUnreachableOrTooSlow() {
             TcpListener listener = Host.silentListener();
             int port = Host.port(listener);
             Assert.Equal("InitFailure", init("{}", "facebook", port: port));
@@ -107,7 +107,7 @@ namespace tests {
         }
 
         [Fact]
-        public void C2_webPlayer_loadsAndPostsThroughCRMEventLoader() {
+        public void webPlayer_loadsAndPostsThroughCRMEventLoader() {
             Assert.Equal("InitSuccess", init("{'t2': [{'_id': 'a2', 'actionId': 2}]}", "facebook"));
             Assert.EndsWith("&size=1x&platform=facebook ", lastRequest());
             Assert.NotNull(GameObject.Find("CRMEventLoader").GetComponent<CRMEventLoader>());
@@ -118,7 +118,7 @@ namespace tests {
         }
 
         [Fact]
-        public void C3_checkForEvent_byPriority_andTimesPerSessionBringsOneBack() {
+        public void checkForEvent_byPriority_andTimesPerSessionBringsOneBack() {
             init("{'t3': [{'_id': 'a3', 'timesPerSession': 2}, {'_id': 'b3'}], 'u3': []}");
             Assert.Equal(new[] { "a3", "b3", "a3", null }, new[] { next("t3"), next("t3"), next("t3"), next("t3") });
             Assert.Null(next("u3"));
@@ -126,7 +126,7 @@ namespace tests {
         }
 
         [Fact]
-        public void C3_checkForEvent_skipsOutsideTimesAndInCooldown() {
+        public void checkForEvent_skipsOutsideTimesAndInCooldown() {
             init("{'t6': [{'_id': 'future', 'startTime': " + time(3600) + "}, {'_id': 'past', 'endTime': " + time(-3600) + "},"
                 + " {'_id': 'open', 'startTime': " + time(-60) + ", 'endTime': " + time(3600) + ", 'timesPerSession': 2, 'cooldown': 3600},"
                 + " {'_id': 'later'}]}");
@@ -134,7 +134,7 @@ namespace tests {
         }
 
         [Fact]
-        public void C4_markEventShown_tracksPostsAndCountsToMaxTimesShown() {
+        public void markEventShown_tracksPostsAndCountsToMaxTimesShown() {
             init("{'t4': [{'_id': 'a4', 'type': 'sale', 'maxTimesShown': 1, 'timesPerSession': -1}, {'_id': 'b4', 'maxTimesShown': 2}]}");
             IDictionary<string, object> e = crm.checkForEvent("t4");
             crm.markEventShown(e);
@@ -148,7 +148,7 @@ namespace tests {
         }
 
         [Fact]
-        public void C5_markEventCompletion_tracksPostsAndTakesItOutOfEveryList() {
+        public void markEventCompletion_tracksPostsAndTakesItOutOfEveryList() {
             init("{'t5': [{'_id': 'a5', 'type': 'sale', 'actionId': 5, 'timesPerSession': 3, 'data': {'package': 'sku5'}}, {'_id': 'b5'}],"
                 + " 'u5': [{'_id': 'c5', 'actionId': 5}, {'_id': 'd5'}]}");
             IDictionary<string, object> e = crm.checkForEvent("t5");

@@ -29,7 +29,7 @@ namespace tests {
         }
 
         [Fact]
-        public void P1_render_loadsScalesDownCentresAndDraws() {
+        public void render_loadsScalesDownCentresAndDraws() {
             render(offer);
             Assert.Equal(new[] { 33, 115, 959, 539 }, new[] { popup.X, popup.Y, popup.Width, popup.Height });
             Engine.Frame();
@@ -39,7 +39,7 @@ namespace tests {
         }
 
         [Fact]
-        public void P1_text_drawsItsFormatShadowAndOutline() {
+        public void text_drawsItsFormatShadowAndOutline() {
             render("{'width': 400, 'height': 300, 'assets': ["
                 + "{'type': 'text', 'text': 'Hi', 'x': 10, 'y': 20, 'width': 100, 'height': 30, 'format': {'color': 16711680, 'align': 'right', 'size': '24', 'bold': true}, 'shadow': {'distance': 2}},"
                 + "{'type': 'timer', 'time': 5, 'x': 10, 'y': 60, 'width': 100, 'height': 30, 'shared': {'format': {'color': 65280, 'align': 'left'}, 'outline': {'color': 255}}},"
@@ -56,7 +56,7 @@ namespace tests {
         }
 
         [Fact]
-        public void P2_click_reportsTheButtonId() {
+        public void click_reportsTheButtonId() {
             render(offer);
             string clicked = null;
             popup.OnButtonClick += delegate(object sender, EventArgs args) { clicked = ((ButtonClickArgs)args).ButtonId; };
@@ -67,7 +67,7 @@ namespace tests {
         }
 
         [Fact]
-        public void P3_timer_countsDownAndCompletes() {
+        public void timer_countsDownAndCompletes() {
             render(offer);
             bool complete = false;
             popup.OnTimerComplete += delegate { complete = true; };
@@ -79,7 +79,7 @@ namespace tests {
         }
 
         [Fact]
-        public void P4_missingOrSlowAsset_destroysThePopupAndCallsFailCallback() {
+        public void missingOrSlowAsset_destroysThePopupAndCallsFailCallback() {
             render("{'width': 400, 'height': 300, 'bgImg': 'IMG/missing.png'}");
             Assert.True(failed);
             Assert.Null(GameObject.Find("popupGameObject"));
@@ -108,7 +108,7 @@ namespace tests {
         }
 
         [Fact]
-        public void P5_place_movesScalesHidesAndShows() {
+        public void place_movesScalesHidesAndShows() {
             render(offer);
             popup.X = 10;
             popup.Y = 20;
